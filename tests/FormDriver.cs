@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace FaxServiceTester.Tests
+{
+    /// <summary>
+    /// Drives Form1 as the program does: shows it, and closes each message box as it opens,
+    /// keeping its caption.
+    /// </summary>
+    internal static class FormDriver
+    {
+        public static readonly List<string> Captions = new List<string>();
+
+        public static string ShowAndRunChecks(Form1 form)
+        {
+            Captions.Clear();
+            Timer timer = StartClosingMessageBoxes(form);
+            form.Show();
+            DateTime until = DateTime.Now.AddSeconds(60);
+            while (!Captions.Contains("Fax Tester") && DateTime.Now < until)
+                Application.DoEvents();
+            timer.Stop();
+            return Control<TextBox>(form, "textBox1").Text;
+        }
+
+        public static Timer StartClosingMessageBoxes(Form1 form)
+        {
+            Timer timer = new Timer();
+            timer.Interval = 100;
+            timer.Tick += delegate
+            {
+                foreach (Form open in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
+                {
+                    if (open != form)
+                    {
+                        Captions.Add(open.Text);
+                        open.Close();
+                    }
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
+        public static T Control<T>(Form1 form, string name)
+        {
+            return (T)typeof(Form1).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+        }
+    }
+}
