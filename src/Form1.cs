@@ -32,6 +32,7 @@ namespace FaxServiceTester
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.TextBox txtSkypeHandle;
         private System.Windows.Forms.Button btnReport;
+        private System.Windows.Forms.Button btnCheck;
         private System.Windows.Forms.Label label2;
         private System.Windows.Forms.ContextMenuStrip contextMenuStrip1;
         private IContainer components;
@@ -113,6 +114,7 @@ namespace FaxServiceTester
             this.label1 = new System.Windows.Forms.Label();
             this.txtSkypeHandle = new System.Windows.Forms.TextBox();
             this.btnReport = new System.Windows.Forms.Button();
+            this.btnCheck = new System.Windows.Forms.Button();
             this.label2 = new System.Windows.Forms.Label();
             this.contextMenuStrip1 = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.SuspendLayout();
@@ -175,6 +177,17 @@ namespace FaxServiceTester
             this.btnReport.UseVisualStyleBackColor = true;
             this.btnReport.Click += new System.EventHandler(this.btnReport_Click);
             // 
+            // btnCheck
+            // 
+            this.btnCheck.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.btnCheck.Location = new System.Drawing.Point(403, 464);
+            this.btnCheck.Name = "btnCheck";
+            this.btnCheck.Size = new System.Drawing.Size(102, 49);
+            this.btnCheck.TabIndex = 8;
+            this.btnCheck.Text = "Check";
+            this.btnCheck.UseVisualStyleBackColor = true;
+            this.btnCheck.Click += new System.EventHandler(this.btnCheck_Click);
+            // 
             // label2
             // 
             this.label2.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)
@@ -198,6 +211,7 @@ namespace FaxServiceTester
             this.Controls.Add(this.textBox2);
             this.Controls.Add(this.label2);
             this.Controls.Add(this.btnReport);
+            this.Controls.Add(this.btnCheck);
             this.Controls.Add(this.txtSkypeHandle);
             this.Controls.Add(this.label1);
             this.Controls.Add(this.textBox1);
@@ -298,8 +312,8 @@ namespace FaxServiceTester
                 LogStr("Exception occurred: " + exc.Message + "\r\n" + exc.StackTrace);
             }
 
-            // Each step catches its own errors, but PingServer parses the URL before its try. A
-            // malformed URL lands in this catch and skips the remaining steps.
+            // Each step catches its own errors, so a failing step does not skip the remaining
+            // steps.
             try
             {
                 TestSkype4Com();
@@ -614,14 +628,14 @@ namespace FaxServiceTester
         private void PingServer()
         {
             LogStr(_seperator);
-            // Registry value names are case-insensitive, so "portalUrl" reads the same value that
-            // is logged as "PortalURL" above. The fixed default is used only when the value is
+            // This reads the value under the name that is logged as "PortalURL" above, as a
+            // case-sensitive store needs. The fixed default is used only when the value is
             // absent.
-            string s1 = RegistryUtil.ReadFromRegistry(Registry.CurrentUser, @"Software\Galvira Software\Fax", "portalUrl", "https://portal.faxservice.example");
-            Uri myURI = new Uri(s1);
-            LogStr("Pinging Server: " + myURI.Host);
+            string s1 = RegistryUtil.ReadFromRegistry(Registry.CurrentUser, @"Software\Galvira Software\Fax", "PortalURL", "https://portal.faxservice.example");
             try
             {
+                Uri myURI = new Uri(s1);
+                LogStr("Pinging Server: " + myURI.Host);
                 System.Net.NetworkInformation.Ping myPing = new System.Net.NetworkInformation.Ping();
                 System.Net.NetworkInformation.PingOptions myPingOptions = new System.Net.NetworkInformation.PingOptions();
                 // This uses a 5000 ms timeout and a 32-byte zero payload. Ping uses ICMP, so a

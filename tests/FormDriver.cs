@@ -15,9 +15,15 @@ namespace FaxServiceTester.Tests
 
         public static string ShowAndRunChecks(Form1 form)
         {
+            return RunUntilTestsDone(form, form.Show);
+        }
+
+        // Starts the checks and waits for the "Tests done" box, which ends them.
+        public static string RunUntilTestsDone(Form1 form, Action start)
+        {
             Captions.Clear();
             Timer timer = StartClosingMessageBoxes(form);
-            form.Show();
+            start();
             DateTime until = DateTime.Now.AddSeconds(60);
             while (!Captions.Contains("Fax Tester") && DateTime.Now < until)
                 Application.DoEvents();

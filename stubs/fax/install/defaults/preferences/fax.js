@@ -1,0 +1,2 @@
+pref("fax.portal.url", "http://localhost/");
+pref("fax.scanner.enabled", true);
