@@ -700,19 +700,19 @@ namespace FaxServiceTester
                 File.WriteAllText(sTempFile, s);
 
                 LogStr("Sending data to support team...");
-                WebClient client = new WebClient();
+                WebClient client = new TimeoutWebClient();
                 byte[] response;
-                // Two listed usernames send their reports to the test endpoint. Every other
-                // username goes to the production endpoint.
+                // Two listed usernames send their reports to the test endpoint (DevApiURL). Every
+                // other username goes to the production endpoint (ApiURL).
                 switch (txtSkypeHandle.Text)
                 {
                     case "tester_one":
                     case "tester_two":
                         // The username is URL-encoded because it goes into the query string.
-                        response = client.UploadFile(@"https://dev-api.faxservice.example/Internal/UploadErrorReport?username=" + HttpUtility.UrlEncode(txtSkypeHandle.Text) + "&type=TEST_REPORT", sTempFile);
+                        response = client.UploadFile(RegistryUtil.ReadFromRegistry(Registry.CurrentUser, @"Software\Galvira Software\Fax", "DevApiURL", "https://dev-api.faxservice.example") + "/Internal/UploadErrorReport?username=" + HttpUtility.UrlEncode(txtSkypeHandle.Text) + "&type=TEST_REPORT", sTempFile);
                         break;
                     default:
-                        response = client.UploadFile(@"https://api.faxservice.example/Internal/UploadErrorReport?username=" + HttpUtility.UrlEncode(txtSkypeHandle.Text) + "&type=TEST_REPORT", sTempFile);
+                        response = client.UploadFile(RegistryUtil.ReadFromRegistry(Registry.CurrentUser, @"Software\Galvira Software\Fax", "ApiURL", "https://api.faxservice.example") + "/Internal/UploadErrorReport?username=" + HttpUtility.UrlEncode(txtSkypeHandle.Text) + "&type=TEST_REPORT", sTempFile);
                         break;
                 }
 

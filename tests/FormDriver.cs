@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using Timer = System.Windows.Forms.Timer;
 using System.Windows.Forms;
 
 namespace FaxServiceTester.Tests
@@ -31,6 +34,16 @@ namespace FaxServiceTester.Tests
             return Control<TextBox>(form, "textBox1").Text;
         }
 
+        // Clicks the button and returns the captions of the message boxes that it opened.
+        public static List<string> Click(Form1 form, string button)
+        {
+            Captions.Clear();
+            Timer timer = StartClosingMessageBoxes(form);
+            Control<Button>(form, button).PerformClick();
+            timer.Stop();
+            return new List<string>(Captions);
+        }
+
         public static Timer StartClosingMessageBoxes(Form1 form)
         {
             Timer timer = new Timer();
@@ -48,6 +61,21 @@ namespace FaxServiceTester.Tests
             };
             timer.Start();
             return timer;
+        }
+
+        // Application.Exit ends the message loops of its thread for good, so a job that closes
+        // the tool runs on a thread of its own.
+        public static void OnOwnThread(Action job)
+        {
+            Exception failure = null;
+            Thread thread = new Thread(delegate ()
+            {
+                try { job(); }
+                catch (Exception e) { failure = e; }
+            });
+            thread.Start();
+            thread.Join();
+            if (failure != null) ExceptionDispatchInfo.Capture(failure).Throw();
         }
 
         public static T Control<T>(Form1 form, string name)

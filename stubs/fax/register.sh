@@ -2,9 +2,11 @@
 # Stand-in fax install: writes into Mono's registry the values that Form1 reads of the fax
 # product (HKCU Software\Galvira Software\Fax, InstallDir pointing at stubs/fax/install) and
 # the Skype policy DWORDs (HKLM SOFTWARE\Policies\Skype\Phone). Mono keeps its keys as
-# folders, named in lower case, with a values.xml each.
+# folders, named in lower case, with a values.xml each. ApiURL and DevApiURL point the
+# report's upload at the stand-in upload server on port $UPLOAD_PORT (default 8765).
 set -e
 install=$(cd "$(dirname "$0")/install" && pwd)
+server="http://127.0.0.1:${UPLOAD_PORT:-8765}"
 
 key="$HOME/.mono/registry/CurrentUser/software/galvira software/fax"
 mkdir -p "$key"
@@ -19,6 +21,8 @@ cat > "$key/values.xml" <<XML
 <value name="LastDRM" type="string">2026-12-01</value>
 <value name="Log" type="string">1</value>
 <value name="PortalURL" type="string">http://localhost/</value>
+<value name="ApiURL" type="string">$server</value>
+<value name="DevApiURL" type="string">$server</value>
 </values>
 XML
 
