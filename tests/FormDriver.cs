@@ -64,7 +64,8 @@ namespace FaxServiceTester.Tests
         }
 
         // Application.Exit ends the message loops of its thread for good, so a job that closes
-        // the tool runs on a thread of its own.
+        // the tool runs on a thread of its own. Mono posts its quit message to the thread that
+        // first used Windows Forms; DoEvents takes it off before it ends the next message box.
         public static void OnOwnThread(Action job)
         {
             Exception failure = null;
@@ -75,6 +76,7 @@ namespace FaxServiceTester.Tests
             });
             thread.Start();
             thread.Join();
+            Application.DoEvents();
             if (failure != null) ExceptionDispatchInfo.Capture(failure).Throw();
         }
 
