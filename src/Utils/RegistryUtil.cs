@@ -34,44 +34,54 @@ namespace FaxServiceTester.Utils
             RegistryKey[] regKeys = new RegistryKey[subKeyNames.Length + 1];
             regKeys[0] = RegHive;
 
-            //open the individual subkeys, creating them if they don't already exist
-            for (int i = 0; i < subKeyNames.Length; i++)
-            {
-                // The key is opened writable because the leaf must accept SetValue. CreateSubKey
-                // also returns a writable key.
-                regKeys[i + 1] = regKeys[i].OpenSubKey(subKeyNames[i], true);
-
-                if (regKeys[i + 1] == null)
-                {
-                    //this subkey didn't exist, so create it and make it writable
-                    regKeys[i + 1] = regKeys[i].CreateSubKey(subKeyNames[i]);
-                }
-            }
-
-            //at this point, the key has been created. Attempt to set the value.
             try
             {
-                regKeys[subKeyNames.Length].SetValue(KeyName, KeyValue);
+                //open the individual subkeys, creating them if they don't already exist
+                for (int i = 0; i < subKeyNames.Length; i++)
+                {
+                    // The key is opened writable because the leaf must accept SetValue. CreateSubKey
+                    // also returns a writable key.
+                    regKeys[i + 1] = regKeys[i].OpenSubKey(subKeyNames[i], true);
+
+                    if (regKeys[i + 1] == null)
+                    {
+                        //this subkey didn't exist, so create it and make it writable
+                        regKeys[i + 1] = regKeys[i].CreateSubKey(subKeyNames[i]);
+                    }
+                }
+
+                //at this point, the key has been created. Attempt to set the value.
+                try
+                {
+                    regKeys[subKeyNames.Length].SetValue(KeyName, KeyValue);
+                }
+                catch (NullReferenceException)
+                {
+                    throw new Exception("Null Reference");
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    throw new Exception("Unauthorized Access");
+                }
             }
-            catch (NullReferenceException)
+            finally
             {
-                throw new Exception("Null Reference");
-            }
-            catch (UnauthorizedAccessException)
-            {
-                throw new Exception("Unauthorized Access");
+                // The subkeys opened or created along the path are closed, also when an exception
+                // is thrown.
+                CloseSubKeys(regKeys);
             }
         }
 
 
 		public static string ReadFromRegistry(RegistryKey RegHive, string RegPath, string KeyName, string DefaultValue)
 		{
+			RegistryKey[] regKeys = null;
 			try
 			{
 				string Value = "";
 
 				string[] subKeyNames = RegPath.Split(new char[]{'\\'});
-				RegistryKey[] regKeys = new RegistryKey[subKeyNames.Length + 1];
+				regKeys = new RegistryKey[subKeyNames.Length + 1];
 				regKeys[0] = RegHive;
 
 				for (int i = 0; i < subKeyNames.Length; i++) 
@@ -94,17 +104,22 @@ namespace FaxServiceTester.Utils
 				// exception.
 				return DefaultValue;
 			}
+			finally
+			{
+				CloseSubKeys(regKeys);
+			}
 		}
 
 
 		public static int ReadFromRegistry(RegistryKey RegHive, string RegPath, string KeyName, int DefaultValue)
 		{
+			RegistryKey[] regKeys = null;
 			try
 			{
 				int Value = 0;
 
 				string[] subKeyNames = RegPath.Split(new char[]{'\\'});
-				RegistryKey[] regKeys = new RegistryKey[subKeyNames.Length + 1];
+				regKeys = new RegistryKey[subKeyNames.Length + 1];
 				regKeys[0] = RegHive;
 
 				for (int i = 0; i < subKeyNames.Length; i++) 
@@ -125,6 +140,21 @@ namespace FaxServiceTester.Utils
 			{
 				return DefaultValue;
 			}
+			finally
+			{
+				CloseSubKeys(regKeys);
+			}
+		}
+
+
+		/// <summary>
+		/// Closes the subkeys opened along a path. Slot 0 is the caller's hive and stays open.
+		/// </summary>
+		private static void CloseSubKeys(RegistryKey[] regKeys)
+		{
+			if (regKeys == null) return;
+			for (int i = 1; i < regKeys.Length; i++)
+				if (regKeys[i] != null) regKeys[i].Close();
 		}
     }
 }
