@@ -228,7 +228,7 @@ namespace FaxServiceTester
         }
         #endregion
 
-        [MTAThread]
+        [STAThread]
         static void Main()
         {
             // Unhandled exceptions on the UI thread are shown as message and stack trace instead
