@@ -721,12 +721,14 @@ namespace FaxServiceTester
                 LogStr("...done");
 
                 MessageBox.Show("The report has been sent to our support team." + "\r\n" + "Thank you!" + "\r\n\r\n" + "This tool will close now.", "Done", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                // After a successful upload the tool closes. On failure it stays open so the log
-                // can be sent by other means.
+                // After a successful upload the tool closes. On failure it stays open, with Report
+                // enabled again, so the user can correct the name and retry or send the log by
+                // other means.
                 Application.Exit();
             }
             catch (Exception)
             {
+                btnReport.Enabled = true;
                 MessageBox.Show("An error occured when sending the data." + "\r\n" + "Please send the contents of the log to support@faxservice.example" + "\r\n" + "Thank you!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
         }
