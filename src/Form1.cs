@@ -685,13 +685,16 @@ namespace FaxServiceTester
             }
 
             btnReport.Enabled = false;
+            string sEmptyFile = null;
+            string sTempFile = null;
             try
             {
                 // GetTempFileName creates an empty temp file. The suffixes give the report a new,
                 // separate file name that ends in the username. A username with characters that
                 // are invalid in a file name makes WriteAllText throw, which leads to the error
                 // message below.
-                string sTempFile = Path.GetTempFileName() + ".def";
+                sEmptyFile = Path.GetTempFileName();
+                sTempFile = sEmptyFile + ".def";
                 sTempFile = sTempFile + "." + txtSkypeHandle.Text;
                 string s = textBox1.Text;
                 s = s + "\r\n" + _seperator;
@@ -730,6 +733,13 @@ namespace FaxServiceTester
             {
                 btnReport.Enabled = true;
                 MessageBox.Show("An error occured when sending the data." + "\r\n" + "Please send the contents of the log to support@faxservice.example" + "\r\n" + "Thank you!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            }
+            finally
+            {
+                // Both temp files are removed once the upload is done or has failed. File.Exists
+                // is false for a name that is no valid path.
+                if (File.Exists(sEmptyFile)) File.Delete(sEmptyFile);
+                if (File.Exists(sTempFile)) File.Delete(sTempFile);
             }
         }
 
