@@ -401,9 +401,9 @@ namespace FaxServiceTester
                 LogStr("CPU: " + WMI_Processor_Information.GetCpuCaption() + " cores: " + WMI_Processor_Information.GetCpuCores() + " type: " + WMI_Processor_Information.GetCpuManufacturer() + " " + WMI_Processor_Information.GetCpuDataWidth() + " speed: " + WMI_Processor_Information.GetCpuClockSpeed());
                 LogStr(_seperator);
                 LogStr("Process listing:");
-                Process[] localByName = Process.GetProcesses();
+                Process[] allProcesses = Process.GetProcesses();
                 List<string> processes = new List<string>();
-                foreach (Process p in localByName)
+                foreach (Process p in allProcesses)
                 {
                     string pfile = p.ProcessName;
                     try
@@ -506,11 +506,11 @@ namespace FaxServiceTester
             try
             {
                 System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(path);
-                System.IO.FileInfo[] localByName = dir.GetFiles();
+                System.IO.FileInfo[] files = dir.GetFiles();
                 // This message appears only when the folder holds no files at all. A folder that
                 // has files but no .log files prints nothing here.
-                if (localByName.Length == 0) LogStr(_seperator + System.Environment.NewLine + "No logfile found");
-                foreach (System.IO.FileInfo file in localByName)
+                if (files.Length == 0) LogStr(_seperator + System.Environment.NewLine + "No logfile found");
+                foreach (System.IO.FileInfo file in files)
                     if ((file.Attributes != System.IO.FileAttributes.Directory) && (file.Extension.Contains(".log")))
                     {
                         LogStr(_seperator);
@@ -536,9 +536,9 @@ namespace FaxServiceTester
                 LogStr(_seperator);
                 LogStr("Extra Files listing:");
                 System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(path);
-                System.IO.FileInfo[] localByName = dir.GetFiles();
+                System.IO.FileInfo[] files = dir.GetFiles();
 
-                foreach (System.IO.FileInfo file in localByName)
+                foreach (System.IO.FileInfo file in files)
                 {
                     string s = " " + file.Name + " (";
                     // For a file without version resources, FileVersion is null and only the
@@ -590,13 +590,13 @@ namespace FaxServiceTester
                 // throwOnError is true, so an unregistered CLSID throws here rather than returning
                 // null. The members are reached through InvokeMember, so no interop assembly is
                 // referenced.
-                Type skSkType = Type.GetTypeFromCLSID(new Guid("830690FC-BF2F-47A6-AC2D-330BCB402664"), true);
-                object skSkInstance = Activator.CreateInstance(skSkType);
-                object Version = skSkType.InvokeMember("Version", BindingFlags.Instance | BindingFlags.GetProperty, null, skSkInstance, null);
+                Type skypeType = Type.GetTypeFromCLSID(new Guid("830690FC-BF2F-47A6-AC2D-330BCB402664"), true);
+                object skypeInstance = Activator.CreateInstance(skypeType);
+                object Version = skypeType.InvokeMember("Version", BindingFlags.Instance | BindingFlags.GetProperty, null, skypeInstance, null);
                 LogStr("Skype Version: " + Version.ToString());
 
                 // _skype is set only after the Version call succeeded. SkypeHandle reads it.
-                _skype = skSkInstance;
+                _skype = skypeInstance;
                 txtSkypeHandle.Text = SkypeHandle;
 
                 LogStr("Current Skype Handle is: " + txtSkypeHandle.Text);
@@ -631,10 +631,10 @@ namespace FaxServiceTester
             // This reads the value under the name that is logged as "PortalURL" above, as a
             // case-sensitive store needs. The fixed default is used only when the value is
             // absent.
-            string s1 = RegistryUtil.ReadFromRegistry(Registry.CurrentUser, @"Software\Galvira Software\Fax", "PortalURL", "https://portal.faxservice.example");
+            string sPortalURL = RegistryUtil.ReadFromRegistry(Registry.CurrentUser, @"Software\Galvira Software\Fax", "PortalURL", "https://portal.faxservice.example");
             try
             {
-                Uri myURI = new Uri(s1);
+                Uri myURI = new Uri(sPortalURL);
                 LogStr("Pinging Server: " + myURI.Host);
                 System.Net.NetworkInformation.Ping myPing = new System.Net.NetworkInformation.Ping();
                 System.Net.NetworkInformation.PingOptions myPingOptions = new System.Net.NetworkInformation.PingOptions();
