@@ -355,7 +355,7 @@ namespace FaxServiceTester
                 // 0x001a selects the per-user application data folder (CSIDL_APPDATA). 260 matches
                 // MAX_PATH, the buffer size this call expects.
                 SHGetSpecialFolderPath(IntPtr.Zero, sb, 0x001a, false);
-                string Appdata = Path.Combine(sb.ToString(), "");
+                string Appdata = sb.ToString();
                 Appdata = Path.Combine(Appdata, @"Galvira Software\Fax\Profiles");
 
                 // This throws when the Profiles folder does not exist. The catch logs it, and the
@@ -424,7 +424,7 @@ namespace FaxServiceTester
                 // The list is sorted so the report order does not depend on process enumeration
                 // order.
                 processes.Sort();
-                foreach (string p in processes.ToArray())
+                foreach (string p in processes)
                 {
                     LogStr(" " + p);
                 }
@@ -442,7 +442,7 @@ namespace FaxServiceTester
                 LogStr(_seperator);
                 StringBuilder sb = new StringBuilder(260);
                 SHGetSpecialFolderPath(IntPtr.Zero, sb, 0x001a, false);
-                string Appdata = Path.Combine(sb.ToString(), "");
+                string Appdata = sb.ToString();
                 Appdata = Path.Combine(Appdata, @"Galvira Software\Fax\Profiles");
 
                 string[] folders = Directory.GetDirectories(Appdata);
@@ -704,7 +704,6 @@ namespace FaxServiceTester
 
                 LogStr("Sending data to support team...");
                 WebClient client = new TimeoutWebClient();
-                byte[] response;
                 // Two listed usernames send their reports to the test endpoint (DevApiURL). Every
                 // other username goes to the production endpoint (ApiURL).
                 switch (txtSkypeHandle.Text)
@@ -712,14 +711,12 @@ namespace FaxServiceTester
                     case "tester_one":
                     case "tester_two":
                         // The username is URL-encoded because it goes into the query string.
-                        response = client.UploadFile(RegistryUtil.ReadFromRegistry(Registry.CurrentUser, @"Software\Galvira Software\Fax", "DevApiURL", "https://dev-api.faxservice.example") + "/Internal/UploadErrorReport?username=" + HttpUtility.UrlEncode(txtSkypeHandle.Text) + "&type=TEST_REPORT", sTempFile);
+                        client.UploadFile(RegistryUtil.ReadFromRegistry(Registry.CurrentUser, @"Software\Galvira Software\Fax", "DevApiURL", "https://dev-api.faxservice.example") + "/Internal/UploadErrorReport?username=" + HttpUtility.UrlEncode(txtSkypeHandle.Text) + "&type=TEST_REPORT", sTempFile);
                         break;
                     default:
-                        response = client.UploadFile(RegistryUtil.ReadFromRegistry(Registry.CurrentUser, @"Software\Galvira Software\Fax", "ApiURL", "https://api.faxservice.example") + "/Internal/UploadErrorReport?username=" + HttpUtility.UrlEncode(txtSkypeHandle.Text) + "&type=TEST_REPORT", sTempFile);
+                        client.UploadFile(RegistryUtil.ReadFromRegistry(Registry.CurrentUser, @"Software\Galvira Software\Fax", "ApiURL", "https://api.faxservice.example") + "/Internal/UploadErrorReport?username=" + HttpUtility.UrlEncode(txtSkypeHandle.Text) + "&type=TEST_REPORT", sTempFile);
                         break;
                 }
-
-                string sResult = Encoding.Default.GetString(response);
 
                 LogStr("...done");
 
